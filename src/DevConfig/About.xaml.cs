@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace DevConf
+{
+    public partial class About : Window
+    {
+        public About()
+        {
+            InitializeComponent();
+        }
+    }
+}

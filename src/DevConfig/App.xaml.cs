@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VALDAFEN
+{
+    public partial class App : Application
+    {
+    }
+}
