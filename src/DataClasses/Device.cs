@@ -103,6 +103,7 @@ namespace DataClasses
 
         void Read(List<string> objectIds) => Busy(() =>
         {
+            _valueDictionary.Clear();
             foreach (string id in objectIds)
             {
                 string value = Get(id);

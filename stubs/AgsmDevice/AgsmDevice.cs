@@ -2,7 +2,8 @@
 // only a plain host that lets DevConfig's Device run. It listens on 127.0.0.1 at the given port,
 // holds the device's objects (id -> string) loaded from AgsmDevice.json beside it, and answers
 // one JSON object a line: {"cmd": get|set|clear|action|request|reload, "id", "value", "text"}
-// -> {"value": ...} or {"error": ...}. Actions and reloads are noted in the log object.
+// -> {"value": ...} or {"error": ...}. Objects 0 (type) and 1 (serial) are read-only;
+// actions and reloads are noted in the log object.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,6 +96,8 @@ namespace AgsmDevice
                 {
                     case "get":
                         return Value(_objects[id]);
+                    case "set" when id <= 1:
+                        return new JObject { ["error"] = "object " + id + " is read-only" };
                     case "set":
                         _objects[id] = (string)request["value"];
                         return Value("ok");
