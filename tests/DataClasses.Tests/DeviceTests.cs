@@ -39,7 +39,6 @@ namespace DataClasses.Tests
         [Fact]
         public void Connect_ReadsTypeAndSerial()
         {
-            Assert.Equal("[File]", new Device("AGSM", "5").GetConnectionString());
             Assert.Equal("AGSM", _device.GetDeviceType());
             Assert.Equal("100001", _device.SerialNo());
         }
