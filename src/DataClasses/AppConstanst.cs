@@ -18,7 +18,7 @@ namespace DataClasses
         /// </summary>
         public static Dictionary<string, Dictionary<string, string>> LocalizationInterfaceAdapter = ReadCommon(CurrentCulture);
 
-        public static readonly string LogFolder = "Logs";
+        public static readonly string LogFolder = Path.GetFullPath("Logs");
 
         /// <summary>
         ///     Папка журналов этого запуска
