@@ -135,6 +135,17 @@ namespace VALDAFEN
             }
 
             TreeViewItem parent = GetInterface(string.Format("ViewTemplates/" + _deviceType + ".json"), device);
+
+            if (parent == null)
+            {
+                MessageBox.Show(AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$CouldNotReadFile"],
+                AppConstanst.LocalizationInterfaceAdapter["$MessageBox$"]["$Attantion"]);
+
+                DeviceContainer.RemoveDevice(serialNo);
+                device.Disconnect();
+                return;
+            }
+
             parent.Header = _deviceType + " №:" + serialNo + " [" + device.GetConnectionString() + "]";
             _treeViewItem.Items.Add(parent);
 
@@ -737,6 +748,7 @@ namespace VALDAFEN
 
         void SetLocalization(string culture)
         {
+            Dictionary<string, Dictionary<string, string>> localizationCommonValueSet = new Dictionary<string, Dictionary<string, string>>();
             try
             {
                 // Очищает полностью интерфейс
@@ -750,7 +762,6 @@ namespace VALDAFEN
                 _localizationDeviceFile = resPath + _deviceType + ".json";
                 var resCommonPath = resPath + "Common.json";
 
-                Dictionary<string, Dictionary<string, string>> localizationCommonValueSet = new Dictionary<string, Dictionary<string, string>>();
                 using (StreamReader r = new StreamReader(resCommonPath))
                 {
                     localizationCommonValueSet = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(r.ReadToEnd());
@@ -831,6 +842,9 @@ namespace VALDAFEN
             }
             catch (Exception e)
             {
+                // Тексты прибора не прочитаны: оставляем общие
+                AppConstanst.LocalizationInterfaceAdapter = new Dictionary<string, Dictionary<string, string>>
+                (Merge(AppConstanst.LocalizationInterfaceAdapter, localizationCommonValueSet));
                 Logger.Log(AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$SetLocalizationError"], null);
                 Console.WriteLine(e);
             }
@@ -1000,6 +1014,16 @@ namespace VALDAFEN
                     }
 
                     TreeViewItem parent = GetInterface(string.Format("ViewTemplates/{0}.json", deviceType), _device);
+
+                    if (parent == null)
+                    {
+                        MessageBox.Show(AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$CouldNotReadFile"],
+                        AppConstanst.LocalizationInterfaceAdapter["$MessageBox$"]["$Attantion"]);
+
+                        DeviceContainer.RemoveDevice(serialVal);
+                        return;
+                    }
+
                     parent.Header = string.Format("{0} №:{1} [File]", deviceType, serialVal);
 
                     _treeViewItem.Items.Add(parent);
@@ -1395,6 +1419,13 @@ namespace VALDAFEN
                 Logger.Log(AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$CloseFileCommandError"], null);
                 Console.WriteLine(ex);
                 MessageBox.Show(ex.Message, @"Command ERROR");
+            }
+
+            DeviceContainer.RemoveDevice(_deviceSerial);
+
+            foreach (StackPanel item in panel.Children.OfType<StackPanel>().Where(p => Convert.ToString(p.Tag).Split(':').ElementAtOrDefault(1) == _deviceSerial).ToList())
+            {
+                panel.Children.Remove(item);
             }
 
             _treeViewItem.Items.Remove(TreeView.SelectedItem);
