@@ -74,7 +74,7 @@ namespace VALDAFEN
 
             try
             {
-                var avalonStream = new FileStream("settings/LogHighlighting.xshd", FileMode.OpenOrCreate); ;
+                var avalonStream = new FileStream("settings/LogHighlighting.xshd", FileMode.OpenOrCreate);
 
                 textEditor.SyntaxHighlighting = HighlightingLoader.Load(new XmlTextReader(avalonStream), HighlightingManager.Instance);
                 avalonStream.Close();
@@ -134,7 +134,7 @@ namespace VALDAFEN
                 AppConstanst.LogFilePathDictionary.Add(serialNo, string.Format(@"{0}\{1}_{2}.txt", AppConstanst.LogFilePath, _deviceType, serialNo));
             }
 
-            TreeViewItem parent = GetInterface(string.Format("ViewTemplates/" + _deviceType + ".json"), device);
+            TreeViewItem parent = GetInterface("ViewTemplates/" + _deviceType + ".json", device);
 
             if (parent == null)
             {
@@ -212,7 +212,7 @@ namespace VALDAFEN
                 }
             }
 
-            if (ReferenceEquals((TreeViewItem)sender, ((TreeViewItem)routedEventArgs.OriginalSource).Parent))
+            if (ReferenceEquals(sender, ((TreeViewItem)routedEventArgs.OriginalSource).Parent))
             {
                 DeviceStackPanel.Visibility = Visibility.Visible;
                 string[] s = ((TreeViewItem)routedEventArgs.OriginalSource).Header.ToString().Split(' ');
@@ -592,9 +592,7 @@ namespace VALDAFEN
                 #region case: DateTime
 
                 case @"#DateTime":
-                    var val = primitiveAttributes["value"] != "" ? primitiveAttributes["value"] : DateTime.Now.ToString("MM-dd-yyy HH:mm:ss");
-
-                    var value = val;
+                    var value = primitiveAttributes["value"] != "" ? primitiveAttributes["value"] : DateTime.Now.ToString("MM-dd-yyy HH:mm:ss");
                     var description = AppConstanst.LocalizationInterfaceAdapter["$Translation$"][primitiveAttributes["description"]];
 
                     UDateTimeModel uDateTimeModel = new UDateTimeModel
@@ -875,9 +873,8 @@ namespace VALDAFEN
                     TreeViewItem parent = GetInterface(string.Format("ViewTemplates/{0}.json", device.GetDeviceType()), device);
 
                     var deviceType = device.GetDeviceType();
-                    var number = serial;
                     var connectionString = device.GetConnectionString();
-                    parent.Header = string.Format("{0} №:{1} {2}", deviceType, number, connectionString);
+                    parent.Header = string.Format("{0} №:{1} {2}", deviceType, serial, connectionString);
 
                     _treeViewItem.Items.Add(parent);
 
@@ -891,7 +888,7 @@ namespace VALDAFEN
 
             if (!_localParam) return;
 
-            Dictionary<string, string> dictionaryValues = new Dictionary<string, string>();
+            Dictionary<string, string> dictionaryValues;
 
             using (StreamReader r = new StreamReader("settings/UserSettings.json"))
             {
@@ -938,9 +935,7 @@ namespace VALDAFEN
             {
                 using (StreamReader r = new StreamReader(filePath))
                 {
-                    var dictionaryValues = JsonConvert.DeserializeObject<Dictionary<int, string>>(r.ReadToEnd());
-
-                    dictionary = dictionaryValues;
+                    dictionary = JsonConvert.DeserializeObject<Dictionary<int, string>>(r.ReadToEnd());
                 }
                 return true;
             }
@@ -993,7 +988,7 @@ namespace VALDAFEN
 
                 if (result == true)
                 {
-                    var dictionary = new Dictionary<int, string>();
+                    Dictionary<int, string> dictionary;
 
                     LoadConfigFile(openFileDialog.FileName, out dictionary);
 
@@ -1061,7 +1056,7 @@ namespace VALDAFEN
 
                 if (result == true)
                 {
-                    var dictionary = new Dictionary<int, string>();
+                    Dictionary<int, string> dictionary;
                     LoadConfigFile(openFileDialog.FileName, out dictionary);
                     var deviceType = openFileDialog.SafeFileName.Split('.')[1]; //Для расширных проверок.
 
