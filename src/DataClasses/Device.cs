@@ -117,14 +117,14 @@ namespace DataClasses
         });
 
         /// <summary>
-        ///     Запомнить значение для WriteAllRapam
+        ///     Запомнить значение для WriteAllParam
         /// </summary>
         public void SetParam(string id, string value)
         {
             lock (_setParams) _setParams[id] = value;
         }
 
-        public void WriteAllRapam() => Busy(() =>
+        public void WriteAllParam() => Busy(() =>
         {
             lock (_setParams)
             {

@@ -379,7 +379,7 @@ namespace VALDAFEN
             }
         }
 
-        StackPanel ReadWriteBtnsPanelCreated(string tw, string count = null)
+        StackPanel ReadWriteBtnsPanelCreated(string objectList, string blockKey = null)
         {
             StackPanel stackPanel = new StackPanel()
             {
@@ -388,7 +388,7 @@ namespace VALDAFEN
                 VerticalAlignment = VerticalAlignment.Bottom
             };
 
-            if (count == "$Other$")
+            if (blockKey == "$Other$")
             {
                 return stackPanel;
             }
@@ -406,7 +406,7 @@ namespace VALDAFEN
 
 
 
-            if (count == null)
+            if (blockKey == null)
             {
                 stackPanel.Children.Add(new Button()
                 {
@@ -424,7 +424,7 @@ namespace VALDAFEN
             stackPanel.Children.Add(new Label
             {
                 Visibility = Visibility.Hidden,
-                Content = tw
+                Content = objectList
             });
             return stackPanel;
         }
@@ -809,9 +809,9 @@ namespace VALDAFEN
                 SaveItem.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$Save"];
 
                 DeviceMenu.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$Device"];
-                Item1.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$SaveToFile"];
-                Item2.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$LoadFromFile"];
-                Item3.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$ReadDevice"];
+                SaveToFileItem.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$SaveToFile"];
+                LoadFromFileItem.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$LoadFromFile"];
+                ReadDeviceItem.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$ReadDevice"];
 
                 ServiceMenu.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$Service"];
                 LogItem.Header = AppConstanst.LocalizationInterfaceAdapter["$MainMenu$"]["$DeviceLog"];
@@ -1174,7 +1174,7 @@ namespace VALDAFEN
 
                 List<IParam> list = device.GetParamList();
 
-                Task taskReadAll = new Task(delegate
+                Task taskWriteAll = new Task(delegate
                 {
                     Dispatcher.Invoke(delegate
                     {
@@ -1187,7 +1187,7 @@ namespace VALDAFEN
                         device.SetParam(param.GetObjectId().ToString(), param.GetValue());
                     }
 
-                    device.WriteAllRapam();
+                    device.WriteAllParam();
 
                     Dispatcher.Invoke(delegate
                     {
@@ -1197,7 +1197,7 @@ namespace VALDAFEN
 
                     device.Reload();
                 });
-                taskReadAll.Start();
+                taskWriteAll.Start();
             }
             catch (Exception error)
             {

@@ -68,7 +68,7 @@ namespace DataClasses.Tests
         }
 
         [Fact]
-        public void WriteAllRapam_WritesEveryParam()
+        public void WriteAllParam_WritesEveryParam()
         {
             _phone.SetValue("+79001112233");
             _sms.SetValue("00");
@@ -76,7 +76,7 @@ namespace DataClasses.Tests
 
             // как MainWindow.WriteAll_OnExecuted
             foreach (IParam param in _device.GetParamList()) _device.SetParam(param.GetObjectId().ToString(), param.GetValue());
-            _device.WriteAllRapam();
+            _device.WriteAllParam();
             _device.Reload();
             _device.ReadAllParam();
 

@@ -25,9 +25,9 @@ namespace VALDAFEN.Primitives.view {
 				}
 				if (!Regex.IsMatch(Box.Text, model.FilterType))
 				{
-					string pp = AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$TextBoxMSGPart0"];
-					string mm = AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$TextBoxRegexError1"];
-					Logger.Log($"{pp} {model.Description} {mm}\"{model.FilterType }\"");
+					string messagePart = AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$TextBoxMSGPart0"];
+					string regexError = AppConstanst.LocalizationInterfaceAdapter["$ErrorList$"]["$TextBoxRegexError1"];
+					Logger.Log($"{messagePart} {model.Description} {regexError}\"{model.FilterType }\"");
 					model.IsDataCorrect = 2;
 					Box.BorderBrush = new SolidColorBrush(Colors.Red);
 					ErrorLabel.Visibility = Visibility.Visible;
